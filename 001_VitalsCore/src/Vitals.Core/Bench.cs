@@ -1,0 +1,15 @@
+using System;
+using System.Security.Cryptography;
+using Microsoft.Win32.SafeHandles;
+
+namespace Vitals.Core.Bench
+{
+    /// <summary>What the test measured.</summary>
+    public sealed record SpeedResult(
+        DateTime At,
+        double DiskWriteMBs,
+        double DiskReadMBs,
+        double RandomReadIops,
+        double CpuSingleMBs,
+        double CpuAllMBs);
+}

@@ -1,0 +1,9 @@
+namespace Vitals.Core.Remedies
+{
+    /// <summary>Runs one command and returns its text output.</summary>
+    public interface ICommandRunner
+    {
+        CommandResult Run(string exe, string arguments, Action<string>? onLine = null,
+            CancellationToken cancel = default);
+    }
+}
