@@ -37,7 +37,7 @@ public sealed class StartupCleanup(
     public RemedyPlan Scan()
     {
         IReadOnlyList<StartupItem> all = (source
-            ?? (() => Collectors.StartupItems.Read(new Collectors.CollectorContext(new Collectors.CheckupOptions()), "Startup")))();
+            ?? (Func<IReadOnlyList<StartupItem>>)(() => Collectors.StartupItems.Read(new CollectorContext(new CheckupOptions()), "Startup")))();
         var items = all
             .Where(i => i.Enabled && i.Key.Length > 0 && !StartupRule.IsWindowsEssential(i))
             .Select(i => new RemedyItem

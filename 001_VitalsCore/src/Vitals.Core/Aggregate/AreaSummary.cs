@@ -15,3 +15,6 @@ public sealed record AreaSummary(
 {
     public string Line { get; init; } = "";
 }
+
+/// <summary>One measured value of an area, with its verdict.</summary>
+public sealed record Measure(string Label, string Value, string Verdict, MeasureLevel Level);

@@ -65,7 +65,7 @@ public sealed class DriverCollector : ICollector
         try
         {
             var changes = EventLogs.Read("Microsoft-Windows-Kernel-PnP/Configuration",
-                              EventLogs.Filter(TimeSpan.FromDays(30), null, new[] { 400 }, null),
+                              EventLogs.Filter(TimeSpan.FromDays(30), (string?)null, new[] { 400 }, null),
                               maxEvents: 2000)
                 .Where(e => e.Get("DeviceUpdated").Equals("true", StringComparison.OrdinalIgnoreCase)
                     && !e.Get("DriverInbox").Equals("true", StringComparison.OrdinalIgnoreCase))

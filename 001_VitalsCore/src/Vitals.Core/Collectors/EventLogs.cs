@@ -25,16 +25,16 @@ internal static class EventLogs
     static readonly XNamespace Ns = "http://schemas.microsoft.com/win/2004/08/events/event";
 
     /// <summary>Latest-first events for an XPath filter (e.g. "*[System[(EventID=41)]]"). Capped.</summary>
-    /// <remarks>Reading is bounded to <paramref name="max"/> through the underlying reader with a
+    /// <remarks>Reading is bounded to <paramref name="maxEvents"/> through the underlying reader with a
     /// ReverseDirection query, so a noisy channel can't pull tens of thousands of records into memory
     /// before being trimmed.</remarks>
-    public static List<LogEvent> Read(string log, string xpathFilter, int max = 5000)
+    public static List<LogEvent> Read(string log, string xpathFilter, int maxEvents = 5000)
     {
         var query = new EventLogQuery(log, PathType.LogName, xpathFilter) { ReverseDirection = true };
         var output = new List<LogEvent>();
         using var reader = new EventLogReader(query);
         EventRecord? rec = reader.ReadEvent();
-        while (rec is not null && output.Count < max)
+        while (rec is not null && output.Count < maxEvents)
         {
             using (rec) output.Add(Convert(rec));
             rec = reader.ReadEvent();
@@ -43,17 +43,17 @@ internal static class EventLogs
     }
 
     /// <summary>Provider/event-ID/level filter for the last N, as an XPath expression.</summary>
-    public static string Filter(TimeSpan since, string? provider = null, int[]? ids = null, int[]? levels = null)
-        => Filter(since, provider is null ? null : new[] { provider }, ids, levels);
+    public static string Filter(TimeSpan since, string? provider = null, int[]? eventIds = null, int[]? levels = null)
+        => Filter(since, provider is null ? null : new[] { provider }, eventIds, levels);
 
     /// <summary>Multi-provider variant ("any of these providers").</summary>
-    public static string Filter(TimeSpan since, string[]? providers, int[]? ids = null, int[]? levels = null)
+    public static string Filter(TimeSpan since, string[]? providers, int[]? eventIds = null, int[]? levels = null)
     {
         var clauses = new List<string> { $"TimeCreated[timediff(@SystemTime) <= {(long)since.TotalMilliseconds}]" };
         if (providers is { Length: 1 }) clauses.Add($"Provider[@Name='{providers[0]}']");
         else if (providers is { Length: > 1 })
             clauses.Add("(" + string.Join(" or ", providers.Select(p => $"Provider[@Name='{p}']")) + ")");
-        if (ids is { Length: > 0 }) clauses.Add("(" + string.Join(" or ", ids.Select(i => $"EventID={i}")) + ")");
+        if (eventIds is { Length: > 0 }) clauses.Add("(" + string.Join(" or ", eventIds.Select(i => $"EventID={i}")) + ")");
         if (levels is { Length: > 0 }) clauses.Add("(" + string.Join(" or ", levels.Select(l => $"Level={l}")) + ")");
         return "*[System[" + string.Join(" and ", clauses) + "]]";
     }

@@ -40,7 +40,7 @@ public static class Insights
         var olderHalf = perDay.Take(half).Sum();
         var newerHalf = perDay.Skip(half).Sum();
         var trend = i.Count <= 1
-            ? TrendKind.None
+            ? TrendKind.Once
             : i.First.Date > start.AddDays(2) && olderHalf == 0
                 ? TrendKind.New
                 : newerHalf >= olderHalf * 2 && newerHalf - olderHalf >= 3

@@ -54,7 +54,7 @@ public static class Timeline
         {
             var p = g.First().Parameters;
             string? detail = p is not null && p.Count > 0 ? "parameters " + string.Join(", ", p) : null;
-            incidents.Add(FromCode(ErrorKind.KernelBugCheck, g.Key, T("x.head.bsod"), "",
+            incidents.Add(FromCode(ErrorKind.StopCode, g.Key, T("x.head.bsod"), "",
                 times: g.Select(b => b.Time).ToList(), extra: detail));
         }
 

@@ -23,7 +23,7 @@ public sealed record CheckupData
     // Each domain below is populated by its own collector.
     public BootData        Boot        { get; set; } = new();
     public DiskData        Disk        { get; set; } = new();
-    public BatteryData     Battery     { get; set; } = new();
+    public BatteryData?    Battery     { get; set; }
     public StabilityData   Stability   { get; set; } = new();
     public PerformanceData Performance { get; set; } = new();
     public SecurityData    Security    { get; set; } = new();

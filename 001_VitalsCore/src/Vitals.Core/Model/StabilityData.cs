@@ -43,7 +43,7 @@ public sealed record StabilityData
 public sealed record BlueScreen(
     DateTime Time,
     string BugCheckCode,
-    string DumpFile,
+    string? DumpFile = null,
     IReadOnlyList<string>? Parameters = null);
 
 /// <summary>Generic time-stamped event.</summary>

@@ -11,6 +11,8 @@ public sealed class BrowserCacheCleanup : FolderCleanupRemedy
     public const string RemedyId = "browser-cache";
     public override string Id => RemedyId;
 
+    public BrowserCacheCleanup(Func<string, bool>? isRunning = null) : base(Default, isRunning) { }
+
     private static IReadOnlyList<CleanTarget> Default() =>
     [
         FromCatalog("browser.chrome", Text.Texts.L("Google Chrome cache")) with { BlockingProcesses = ["chrome"] },

@@ -6,4 +6,7 @@ namespace Vitals.Core.Remedies
         CommandResult Run(string exe, string arguments, Action<string>? onLine = null,
             CancellationToken cancel = default);
     }
+
+    /// <summary>How a command ended and everything it printed.</summary>
+    public sealed record CommandResult(int ExitCode, string Output);
 }

@@ -40,7 +40,7 @@ public sealed class DriverUpdateFix : IRemedy
 
     public RemedyPlan Scan()
     {
-        var updates = DriverUpdates.Search();
+        var updates = DriverUpdates.Search(null);
         var items = updates.Select(u => new RemedyItem
         {
             Id = u.UpdateId,

@@ -13,6 +13,8 @@ public sealed class JunkCleanup : FolderCleanupRemedy
     public const string RemedyId = "junk-cleanup";
     public override string Id => RemedyId;
 
+    public JunkCleanup(Func<string, bool>? isRunning = null) : base(Default, isRunning) { }
+
     private static IReadOnlyList<CleanTarget> Default() =>
     [
         // User temporary files (%TEMP%): rebuilt when needed, so the recent ones are left alone

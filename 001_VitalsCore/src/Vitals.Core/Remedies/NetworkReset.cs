@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Vitals.Core.Text;
-using Vitals.Core.Utils;
 
 namespace Vitals.Core.Remedies;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Vitals.Core.Text;
-using Vitals.Core.Utils;
 
 namespace Vitals.Core.Remedies;
 

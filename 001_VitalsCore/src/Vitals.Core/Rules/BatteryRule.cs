@@ -14,8 +14,8 @@ public sealed class BatteryRule : IRule
             yield break; // no battery / not reported — say nothing
 
         double h = b.HealthPercent;
-        var sev = h < 50 ? Severity.Critical : h < 70 ? Severity.Warning : h < 80 ? Severity.Notice : Severity.Ok;
-        yield return ctx.Make(sev == Severity.Ok ? "battery.ok" : "battery.worn", Area.Battery, sev, Confidence.High, sev >= Severity.Warning ? Impact.Large : Impact.None,
+        var sev = h < 50 ? Severity.Critical : h < 70 ? Severity.Medium : h < 80 ? Severity.Low : Severity.Info;
+        yield return ctx.Make(sev == Severity.Info ? "battery.ok" : "battery.worn", Area.Battery, sev, Confidence.High, sev >= Severity.Medium ? Impact.Large : Impact.Small,
             new object[] { Math.Round(h).ToString("0", ctx.Culture), b.CycleCount?.ToString(ctx.Culture) ?? "?", b.FullChargeCapacityMWh / 1000d, b.DesignCapacityMWh / 1000d },
             evidence: new[] { $"Design {b.DesignCapacityMWh} mWh, full charge {b.FullChargeCapacityMWh} mWh, cycles {b.CycleCount?.ToString(ctx.Culture) ?? "?"} ({b.Source})" });
     }

@@ -21,7 +21,7 @@ public sealed class BootRule : IRule
             var latest = mains[mains.Count / 2]; // median value
             if (latest >= 60_000)
             {
-                yield return ctx.Make("boot.slow", Area.Boot, latest >= 120_000 ? Severity.Critical : Severity.Warning,
+                yield return ctx.Make("boot.slow", Area.Boot, latest >= 120_000 ? Severity.Critical : Severity.Medium,
                     Confidence.High, Impact.Large,
                     new object[] { ctx.Seconds(latest), mains.Count }, "startup-cleanup",
                     evidence: mains.Select(ms => $"Boot to desktop: {ms} ms"));
@@ -40,7 +40,7 @@ public sealed class BootRule : IRule
             .ToList();
         if (slow.Count > 0)
         {
-            yield return ctx.Make("boot.slow_apps", Area.Boot, slow.Sum(a => a.AvgMs) >= 10_000 ? Severity.Warning : Severity.Notice,
+            yield return ctx.Make("boot.slow_apps", Area.Boot, slow.Sum(a => a.AvgMs) >= 10_000 ? Severity.Medium : Severity.Low,
                 Confidence.High, Impact.Noticeable,
                 new object[] { string.Join(", ", slow.Select(a => a.Name + " (+" + ctx.Seconds(a.AvgMs) + ")")), ctx.Seconds(slow.Sum(a => a.AvgMs)) }, "startup-cleanup",
                 evidence: slow.Select(a => $"{a.Name}: +{a.AvgMs} ms avg over {a.Count} boot(s)"));
@@ -58,7 +58,7 @@ public sealed class StartupRule : IRule
         if (d.Boot.BootEventsAvailable) yield break;
         var enabled = d.Boot.StartupItems.Where(i => i.Enabled && !IsWindowsEssential(i)).ToList();
         if (enabled.Count < 8) yield break;
-        yield return ctx.Make("startup.many", Area.Boot, enabled.Count >= 15 ? Severity.Warning : Severity.Notice, Confidence.Low, Impact.Noticeable,
+        yield return ctx.Make("startup.many", Area.Boot, enabled.Count >= 15 ? Severity.Medium : Severity.Low, Confidence.Low, Impact.Noticeable,
             new object[] { enabled.Count, string.Join(", ", enabled.Take(6).Select(i => i.Name)) }, "startup-cleanup",
             evidence: enabled.Select(i => $"{i.Source}: {i.Name}"));
     }

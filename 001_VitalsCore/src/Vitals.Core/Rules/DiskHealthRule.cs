@@ -23,7 +23,7 @@ public sealed class DiskHealthRule : IRule
                 || p.OperationalStatus.Any(s => s is "Predictive Failure" or "Failed Media" or "Non-Recoverable Error")
                 || uncorrected > 0)
             {
-                yield return ctx.Make("disk.failing", Area.Disk, Severity.Urgent, Confidence.High, Impact.Large,
+                yield return ctx.Make("disk.failing", Area.Disk, Severity.Critical, Confidence.High, Impact.Large,
                     new object[] { name },
                     evidence: new[] { "Health=" + p.Health,
                         "Status=" + string.Join(",", p.OperationalStatus),
@@ -34,7 +34,7 @@ public sealed class DiskHealthRule : IRule
 
             if (r?.WearPercent is { } wear && wear >= 70)
             {
-                yield return ctx.Make("disk.wear", Area.Disk, wear >= 90 ? Severity.Critical : Severity.Warning,
+                yield return ctx.Make("disk.wear", Area.Disk, wear >= 90 ? Severity.Critical : Severity.Medium,
                     Confidence.High, Impact.Large,
                     new object[] { name, wear },
                     evidence: new[] { "Wear=" + wear + "%", "PowerOnHours=" + r.PowerOnHours })
@@ -42,7 +42,7 @@ public sealed class DiskHealthRule : IRule
             }
             if (r?.TemperatureC is { } temp && temp >= 70)
             {
-                yield return ctx.Make("disk.hot", Area.Disk, Severity.Warning, Confidence.Medium, Impact.Noticeable,
+                yield return ctx.Make("disk.hot", Area.Disk, Severity.Medium, Confidence.Medium, Impact.Noticeable,
                     new object[] { name, temp },
                     evidence: new[] { "Temperature=" + temp + "°C", "Max=" + r.TemperatureMaxC + "°C" })
                     with { Subject = p.DeviceId + "|" + p.FriendlyName };
@@ -53,7 +53,7 @@ public sealed class DiskHealthRule : IRule
         var hdds = d.Disk.PhysicalDisks.Where(p => p.BusType is not ("USB" or "SD" or "MMC" or "FileBackedVirtual")).ToList();
         if (hdds.Count > 0 && hdds.All(p => p.MediaType == "HDD"))
         {
-            yield return ctx.Make("disk.hdd", Area.Disk, Severity.Warning, Confidence.Medium, Impact.Large,
+            yield return ctx.Make("disk.hdd", Area.Disk, Severity.Medium, Confidence.Medium, Impact.Large,
                 new object[] { hdds[0].FriendlyName },
                 evidence: hdds.Select(p => p.FriendlyName + ": " + p.MediaType + " " + p.BusType));
         }

@@ -24,8 +24,7 @@ public sealed class DiskSpaceRule : IRule
                 [v.Name.TrimEnd('\\'), ctx.Size(v.FreeBytes), ctx.Size(v.TotalBytes),
                 v.FreePercent.ToString("0", ctx.Culture)],
                 v.IsSystem ? "junk-cleanup" : null,
-                [$"{v.Name} free {v.FreeBytes:N0} of {v.TotalBytes:N0} bytes ({v.FreePercent:0.0}%)"]) with { };
-            f.Subject = v.Name;
+                [$"{v.Name} free {v.FreeBytes:N0} of {v.TotalBytes:N0} bytes ({v.FreePercent:0.0}%)"]) with { Subject = v.Name };
             yield return f;
         }
     }

@@ -47,10 +47,10 @@ public sealed class DriverRule : IRule
                 : ctx.T("drivers.the_maker");
 
             yield return ctx.Make("drivers.problem",
-                area:       Area.Hardware,
+                area:       Area.Drivers,
                 severity:   important ? Severity.High : Severity.Medium,
                 confidence: Confidence.High,
-                impact:     important ? Impact.Noticeable : Impact.Low,
+                impact:     important ? Impact.Noticeable : Impact.Small,
                 new object[] { p.Name, problem, p.ErrorCode, by },
                     evidence: new[] { $"{p.Name} [{p.Class}] {p.InstanceId}", $"ConfigManagerErrorCode = {p.ErrorCode}",
                     $"Driver: {p.DriverProvider} {p.DriverVersion} {p.DriverDate:yyyy-MM-dd}" })

@@ -19,7 +19,7 @@ public sealed class SleepRule : IRule
             double perHour = away.Sum(x => x.DrainPercent) / awayHours;
             if (perHour >= 1.5)
             {
-                yield return ctx.Make("sleep.drain", Area.Sleep,
+                yield return ctx.Make("sleep.drain", Area.Boot,
                     perHour >= 3 ? Severity.High : Severity.Medium,
                     Confidence.High, Impact.Noticeable,
                     [perHour.ToString("0.0", ctx.Culture), (perHour * 8).ToString("0", ctx.Culture),

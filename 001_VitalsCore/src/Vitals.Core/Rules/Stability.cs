@@ -21,7 +21,7 @@ public sealed class BlueScreenRule : IRule
 
         yield return ctx.Make(
             "stability.bsod", Area.Stability,
-            bsods.Count >= 3 ? Severity.Critical : Severity.Warning,
+            bsods.Count >= 3 ? Severity.Critical : Severity.Medium,
             Confidence.High, Impact.Large,
             new object[] { bsods.Count, d.Stability.Days, string.Join("; ", codes) },
             evidence: bsods.Select(x => $"{x.Time:yyyy-MM-dd HH:mm} {x.BugCheckCode} {x.DumpFile}"))
@@ -43,7 +43,7 @@ public sealed class UnexpectedShutdownRule : IRule
 
         yield return ctx.Make(
             "stability.shutdown", Area.Stability,
-            dirty.Count >= 3 ? Severity.Warning : Severity.Notice,
+            dirty.Count >= 3 ? Severity.Medium : Severity.Low,
             Confidence.Medium, Impact.Large,
             new object[] { dirty.Count, d.Stability.Days },
             evidence: dirty.Select(s => $"{s.Time:yyyy-MM-dd HH:mm} Kernel-Power 41 {s.Detail}"))
@@ -78,7 +78,7 @@ public sealed class AppCrashRule : IRule
         var others = apps.Skip(1).Take(3).Select(a => $"{a.Name} ({a.Count})").ToList();
         yield return ctx.Make(
             "stability.app_crash", Area.Stability,
-            worst.Count >= 5 ? Severity.Notice : Severity.Info,
+            worst.Count >= 5 ? Severity.Low : Severity.Info,
             Confidence.High, Impact.Noticeable,
             new object[] { worst.Name, worst.Count, d.Stability.Days, worst.Module, others.Count > 0 ? string.Join(", ", others) : "-" },
             evidence: apps.Select(a => $"{a.Name}: {a.Count} ({a.Hangs} hangs), module {a.Module}"))

@@ -26,7 +26,7 @@ public sealed class WindowsUpdateRule : IRule
 
         IGrouping<string, UpdateFailure> worst = stuck[0];
         yield return ctx.Make("update.stuck", Area.Updates,
-            stuck.Count >= 2 || worst.Count() >= 6 ? Severity.Warning : Severity.Notice,
+            stuck.Count >= 2 || worst.Count() >= 6 ? Severity.Medium : Severity.Low,
             Confidence.High, Impact.Noticeable,
             new object[] { worst.Key, worst.Count(), u.Days, worst.First().ErrorCode, stuck.Count },
             evidence: stuck.Select(g => $"{g.Key}: failed {g.Count()}x, last {g.Max(f => f.Time):yyyy-MM-dd}, codes {string.Join(",", g.Select(f => f.ErrorCode).Distinct())}"));

@@ -76,7 +76,7 @@ public static class Texts
     public static string L(string english) => L(english, Current.TwoLetterISOLanguageName, 0);
 
     /// <summary>The text followed by its unit, in the app's own language.</summary>
-    public static string WithUnit(string number, string unit) => number + " " + L(unit);
+    public static string WithUnit(this string number, string unit) => number + " " + L(unit);
 
     /// <summary>
     /// A count with its noun in the app's own language.

@@ -7,7 +7,6 @@ namespace Vitals.Core.Explain;
 //
 // The prose for each entry is looked up through Texts (the x.* namespace). Codes and module
 // names travel untranslated.
-public enum ErrorKind { StopCode, LiveKernel, AppException, Update, Event }
 
 public sealed record ErrorEntry(ErrorKind Kind, string Code, string Name, Severity Severity, bool Harmless = false)
 {
