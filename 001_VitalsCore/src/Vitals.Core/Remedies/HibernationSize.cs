@@ -53,7 +53,7 @@ public sealed class HibernationSize(ICommandRunner? runner = null) : IRemedy
             CanUndo = ok,
             BytesFreed = freed,
             UndoData = { ["type"] = "full" },
-            Changed = ok ? [Texts.L($"Hibernation file type full -> reduced, {RemedyTexts.Size(freed)} freed")] : [],
+            Changed = ok ? [Texts.L($"Hibernation file set from full to reduced size: {RemedyTexts.Size(freed)} freed")] : [],
             Failed = ok ? [] : [Texts.L($"{item.Label}: code {r.ExitCode}")],
             Result = ok ? Texts.L($"Freed {RemedyTexts.Size(freed)}.") : Texts.L("The hibernation file could not be shrunk."),
         };

@@ -22,7 +22,7 @@ public sealed partial class PowerPlanFix(ICommandRunner? runner = null) : IRemed
 
     public RemedyPlan Scan()
     {
-        bool saver = Active() == PowerSaver;
+        bool saver = Active().Guid == PowerSaver;
         return new RemedyPlan
         {
             RemedyId = Id,
@@ -41,7 +41,7 @@ public sealed partial class PowerPlanFix(ICommandRunner? runner = null) : IRemed
         var item = plan.ToApply.FirstOrDefault();
         if (item is null)
             return new RemedyRecord { RemedyId = Id, Success = true, Result = Texts.L("Nothing was changed.") };
-        string previous = Active();
+        var previous = Active();
         progress?.Report(item.Label);
         var r = _run.Run("powercfg.exe", "/setactive " + item.Id, null, cancel);
         bool ok = r.ExitCode == 0;
@@ -50,8 +50,8 @@ public sealed partial class PowerPlanFix(ICommandRunner? runner = null) : IRemed
             RemedyId = Id,
             Success = ok,
             CanUndo = ok,
-            UndoData = { ["scheme"] = previous },
-            Changed = ok ? [Texts.L($"Power plan {previous} -> {item.Id}")] : [],
+            UndoData = { ["scheme"] = previous.Guid },
+            Changed = ok ? [Texts.L($"Power plan changed from {previous.Name} to Balanced")] : [],
             Failed = ok ? [] : [Texts.L($"{item.Label}: code {r.ExitCode}")],
             Result = ok ? Texts.L("The power plan is now Balanced.") : Texts.L("The power plan could not be changed."),
         };
@@ -66,16 +66,16 @@ public sealed partial class PowerPlanFix(ICommandRunner? runner = null) : IRemed
                 Result = Texts.L("The previous power plan could not be put back.") };
     }
 
-    /// <summary>The active scheme's GUID, from <c>powercfg /getactivescheme</c>.</summary>
-    private string Active()
+    /// <summary>The active scheme, from <c>powercfg /getactivescheme</c>: "GUID: &lt;guid&gt;  (&lt;name&gt;)".</summary>
+    private (string Guid, string Name) Active()
     {
         var r = _run.Run("powercfg.exe", "/getactivescheme");
-        var m = SchemeGuid().Match(r.Output);
+        var m = Scheme().Match(r.Output);
         return r.ExitCode == 0 && m.Success
-            ? m.Value.ToLowerInvariant()
+            ? (m.Groups[1].Value.ToLowerInvariant(), m.Groups[2].Value)
             : throw new InvalidOperationException(Texts.L("The power plan could not be read. ") + r.Output.Trim());
     }
 
-    [GeneratedRegex("[0-9a-fA-F]{8}-(?:[0-9a-fA-F]{4}-){3}[0-9a-fA-F]{12}")]
-    private static partial Regex SchemeGuid();
+    [GeneratedRegex(@"([0-9a-fA-F]{8}-(?:[0-9a-fA-F]{4}-){3}[0-9a-fA-F]{12})\s*\(?([^)\r\n]*)")]
+    private static partial Regex Scheme();
 }

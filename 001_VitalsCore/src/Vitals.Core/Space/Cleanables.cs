@@ -5,7 +5,8 @@ namespace Vitals.Core.Space;
 /// <summary>
 /// The catalog of places that fill up and may be emptied, as Windows paths with environment
 /// variables; <c>*</c> stands for every folder at that level (browser profiles). The
-/// <c>space.&lt;id&gt;.*</c> texts describe each.
+/// <c>space.&lt;id&gt;.*</c> texts describe each. NeedsAdmin marks the ones wholly under Windows or
+/// ProgramData; for a mixed one the cleaning remedy judges each path.
 /// </summary>
 public static partial class Cleanables
 {
@@ -15,9 +16,9 @@ public static partial class Cleanables
         new("temp.windows", Safety.Safe, [@"%WINDIR%\Temp"], NeedsAdmin: true, ProRemedy: "junk-cleanup"),
         new("wu.download", Safety.Safe, [@"%WINDIR%\SoftwareDistribution\Download"], NeedsAdmin: true, ProRemedy: "junk-cleanup"),
         new("wer", Safety.Safe, [@"%LOCALAPPDATA%\Microsoft\Windows\WER", @"%ProgramData%\Microsoft\Windows\WER"],
-            NeedsAdmin: true, ProRemedy: "junk-cleanup"),
+            ProRemedy: "junk-cleanup"),
         new("crashdumps", Safety.Safe, [@"%LOCALAPPDATA%\CrashDumps", @"%WINDIR%\Minidump"], "*.dmp",
-            NeedsAdmin: true, ProRemedy: "junk-cleanup"),
+            ProRemedy: "junk-cleanup"),
         new("browser.chrome", Safety.Safe, [@"%LOCALAPPDATA%\Google\Chrome\User Data\*\Cache"], ProRemedy: "browser-cache"),
         new("browser.edge", Safety.Safe, [@"%LOCALAPPDATA%\Microsoft\Edge\User Data\*\Cache"], ProRemedy: "browser-cache"),
         new("browser.firefox", Safety.Safe, [@"%LOCALAPPDATA%\Mozilla\Firefox\Profiles\*\cache2"], ProRemedy: "browser-cache"),
