@@ -29,9 +29,9 @@ public static class StartupItems
         From("Run key (32-bit)", () => RunKey(Registry.LocalMachine,
             @"Software\WOW6432Node\Microsoft\Windows\CurrentVersion\Run", StartupSource.RunKeyMachine, "Run32"));
         From("Startup folder (user)", () => Folder(Environment.SpecialFolder.Startup,
-            () => Registry.CurrentUser, StartupSource.StartupFolderUser));
+            Registry.CurrentUser, StartupSource.StartupFolderUser));
         From("Startup folder (all users)", () => Folder(Environment.SpecialFolder.CommonStartup,
-            () => Registry.LocalMachine, StartupSource.StartupFolderCommon));
+            Registry.LocalMachine, StartupSource.StartupFolderCommon));
         From("Sign-in tasks", () => LogonTasks(TaskSchedulerSwitch.Schtasks(new ProcessRunner(), "/Query /XML ONE")));
         return items;
     }
@@ -48,11 +48,11 @@ public static class StartupItems
             n, key.GetValue(n)?.ToString() ?? "", source, Enabled(approved?.GetValue(n) as byte[]), n, sub))];
     }
 
-    private static List<StartupItem> Folder(Environment.SpecialFolder folder, Func<RegistryKey> hive, StartupSource source)
+    private static List<StartupItem> Folder(Environment.SpecialFolder folder, RegistryKey hive, StartupSource source)
     {
         string dir = Environment.GetFolderPath(folder);
         if (!Directory.Exists(dir)) return [];
-        using var approved = hive().OpenSubKey(Approved + "StartupFolder");
+        using var approved = hive.OpenSubKey(Approved + "StartupFolder");
         return [.. Directory.GetFiles(dir)
             .Where(f => !Path.GetFileName(f).Equals("desktop.ini", StringComparison.OrdinalIgnoreCase))
             .Select(f => new StartupItem(Path.GetFileNameWithoutExtension(f), f, source,
