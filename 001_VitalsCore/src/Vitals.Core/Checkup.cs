@@ -16,6 +16,8 @@ public static class Checkup
     [
         new BatteryCollector(), new BootCollector(), new CoolingCollector(),
         new DiskCollector(), new DriverCollector(), new StabilityCollector(),
+        new PerformanceCollector(), new SecurityCollector(), new UpdateCollector(),
+        new SleepCollector(), new NetworkCollector(),
     ];
 
     private static readonly IRule[] Rules =

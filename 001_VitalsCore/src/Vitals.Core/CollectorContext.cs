@@ -16,5 +16,12 @@ public sealed class CollectorContext
         lock (_notes) _notes.Add(new CollectorNote(collector, message, needsAdmin));
     }
 
+    /// <summary>Runs one read; when it fails, notes "&lt;what&gt; unreadable" and the collector goes on.</summary>
+    internal void Try(string collector, string what, Action read)
+    {
+        try { read(); }
+        catch (Exception ex) { Note(collector, what + " unreadable: " + ex.Message); }
+    }
+
     public IReadOnlyList<CollectorNote> Notes { get { lock (_notes) return _notes.ToList(); } }
 }

@@ -67,7 +67,7 @@ public sealed partial class PowerPlanFix(ICommandRunner? runner = null) : IRemed
     }
 
     /// <summary>The active scheme, from <c>powercfg /getactivescheme</c>: "GUID: &lt;guid&gt;  (&lt;name&gt;)".</summary>
-    private (string Guid, string Name) Active()
+    internal (string Guid, string Name) Active()
     {
         var r = _run.Run("powercfg.exe", "/getactivescheme");
         var m = Scheme().Match(r.Output);
