@@ -50,7 +50,8 @@ public class CheckupTests
         Assert.NotEmpty(data.Disk.Volumes);
         if (!OperatingSystem.IsWindows())
         {
-            Assert.Contains(data.Notes, n => n.Collector == "Stability");
+            foreach (var name in new[] { "Stability", "Performance", "Security", "Updates", "Sleep", "Network" })
+                Assert.Contains(data.Notes, n => n.Collector == name);
             Assert.Contains("NOT MEASURED", report);
         }
     }
