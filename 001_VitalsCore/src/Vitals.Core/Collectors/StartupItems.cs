@@ -19,11 +19,7 @@ public static class StartupItems
     public static List<StartupItem> Read(CollectorContext ctx, string collector)
     {
         var items = new List<StartupItem>();
-        void From(string what, Func<IEnumerable<StartupItem>> read)
-        {
-            try { items.AddRange(read()); }
-            catch (Exception ex) { ctx.Note(collector, $"{what} unreadable: {ex.Message}"); }
-        }
+        void From(string what, Func<IEnumerable<StartupItem>> read) => ctx.Try(collector, what, () => items.AddRange(read()));
         From("Run key (user)", () => RunKey(Registry.CurrentUser, Run, StartupSource.RunKeyUser, "Run"));
         From("Run key (machine)", () => RunKey(Registry.LocalMachine, Run, StartupSource.RunKeyMachine, "Run"));
         From("Run key (32-bit)", () => RunKey(Registry.LocalMachine,
