@@ -76,6 +76,7 @@ public class HelperTests
 
         var allowed = RemedyEngine.Apply(remedy, remedy.Scan(), new RestorePoints(false), allowWithoutRestorePoint: true);
         Assert.True(allowed.Success);
+        Assert.Null(allowed.RestorePoint);
         Assert.Equal(3, runner.Calls.Count);
 
         var points = new RestorePoints(true);
@@ -94,6 +95,9 @@ public class HelperTests
         Assert.Equal("powershell.exe -NoProfile -NonInteractive -Command \"Checkpoint-Computer -Description 'Vitals: before X' -RestorePointType MODIFY_SETTINGS\"",
             Assert.Single(runner.Calls));
         Assert.True(new SystemRestore(new RecordingRunner()).Create("ok").Created);
+
+        new SystemRestore(runner).Create("Vitals: before l’update of Windows' files");
+        Assert.Contains("-Description 'Vitals: before l’’update of Windows'' files' -RestorePointType", runner.Calls[1]);
     }
 
     [Fact]

@@ -59,7 +59,7 @@ public static class RemedyEngine
                     Failed = [made.Message],
                     Result = $"{Text.Texts.L("Nothing was changed, because no restore point could be made. ")}{made.Message}",
                 };
-            point = made.Message;
+            point = made.Created ? made.Message : null;
         }
         return remedy.Apply(plan, progress, cancel) with { RestorePoint = point };
     }

@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using Vitals.Core.Text;
 
 namespace Vitals.Core.Remedies;
@@ -37,7 +38,10 @@ public sealed class SystemRestore(ICommandRunner? runner = null) : IRestorePoint
     public RestorePointResult Create(string description)
     {
         var r = _run.Run("powershell.exe",
-            $"-NoProfile -NonInteractive -Command \"Checkpoint-Computer -Description '{description}' -RestorePointType MODIFY_SETTINGS\"");
+            $"-NoProfile -NonInteractive -Command \"Checkpoint-Computer -Description '{Quoted(description)}' -RestorePointType MODIFY_SETTINGS\"");
         return r.ExitCode == 0 ? new(true, description) : new(false, r.Output.Trim());
     }
+
+    /// <summary>The text inside a PowerShell single-quoted string: each single quote (' ‘ ’ ‚ ‛) doubled.</summary>
+    private static string Quoted(string text) => Regex.Replace(text, "['\u2018-\u201B]", "$0$0");
 }
