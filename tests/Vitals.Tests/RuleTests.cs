@@ -293,7 +293,8 @@ public class RuleTests
         Assert.Equal(("network.drops", Severity.High), Only(new NetworkRule(), Net(40)));
         Assert.Equal(("network.weak", Severity.Low), Only(new NetworkRule(), Net(0, signal: 30)));
         Assert.Equal(("network.loss", Severity.Medium), Only(new NetworkRule(), Net(0, gatewayMs: 5, loss: 50)));
-        Assert.Empty(Eval(new NetworkRule(), Net(0, gatewayMs: null, loss: 50)));
+        var silent = Assert.Single(Eval(new NetworkRule(), Net(0, gatewayMs: null, loss: 100)));
+        Assert.Equal(("network.loss", "Router: - ms, 100% of 6 pings lost"), (silent.Id, Assert.Single(silent.Evidence)));
     }
 
     [Fact]

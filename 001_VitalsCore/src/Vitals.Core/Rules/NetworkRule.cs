@@ -28,7 +28,7 @@ public sealed class NetworkRule : IRule
                 [link.SignalPercent, link.Ssid, link.Band], null,
                 [$"{link.Ssid}: signal {link.SignalPercent}%, {link.RxMbps}/{link.TxMbps} Mbps, {link.Band}"]);
 
-        if (net.GatewayMs is { } && net.GatewayLossPercent >= 34)
+        if (net.GatewayLossPercent >= 34)
             yield return ctx.Make("network.loss", Area.Network, Severity.Medium, Confidence.Medium, Impact.Noticeable,
                 [net.GatewayLossPercent], null,
                 [$"Router: {net.GatewayMs?.ToString() ?? "-"} ms, {net.GatewayLossPercent}% of 6 pings lost"]);
