@@ -1,3 +1,4 @@
+using Microsoft.Win32;
 using Vitals.Core.Space;
 using Vitals.Core.Text;
 
@@ -23,15 +24,19 @@ public sealed class HibernationSize(ICommandRunner? runner = null) : IRemedy
     public RemedyPlan Scan()
     {
         long size = FileSize();
+        // Windows keeps the type in the registry: 1 reduced, 2 full. Already reduced: nothing to shrink.
+        bool reduced = OperatingSystem.IsWindows()
+            && Registry.GetValue(@"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Control\Power", "HiberFileType", null) is 1;
         return new RemedyPlan
         {
             RemedyId = Id,
-            Items = size == 0
+            Items = size == 0 || reduced
                 ? []
                 : [new RemedyItem { Id = "reduced", Label = Texts.L("Shrink the hibernation file"),
                     Bytes = size / 2, NeedsAdmin = true, Detail = Texts.L($"hiberfil.sys is {RemedyTexts.Size(size)}") }],
             Summary = size == 0
                 ? Texts.L("There is no hibernation file to shrink.")
+                : reduced ? Texts.L("The hibernation file is already reduced.")
                 : Texts.L($"Frees about {RemedyTexts.Size(size / 2)}. Fast startup keeps working; full hibernation is turned off."),
         };
     }
