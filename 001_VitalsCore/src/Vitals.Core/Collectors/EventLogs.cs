@@ -39,6 +39,7 @@ internal static class EventLogs
             using (rec) output.Add(Convert(rec));
             rec = reader.ReadEvent();
         }
+        rec?.Dispose();
         return output;
     }
 

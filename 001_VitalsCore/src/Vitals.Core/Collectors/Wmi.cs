@@ -15,7 +15,8 @@ internal static class Wmi
             ReturnImmediately = false
         };
         using var searcher = new ManagementObjectSearcher(new ManagementScope(scope), new ObjectQuery(wql), options);
-        return searcher.Get().Cast<ManagementBaseObject>().ToList();
+        using var results = searcher.Get();
+        return results.Cast<ManagementBaseObject>().ToList();
     }
 
     /// <summary>The property converted to <typeparamref name="T"/>, or default when missing or not convertible.</summary>
@@ -30,5 +31,7 @@ internal static class Wmi
         }
         catch (ManagementException) { return default; }
         catch (InvalidCastException) { return default; }
+        catch (FormatException) { return default; }
+        catch (OverflowException) { return default; }
     }
 }

@@ -193,7 +193,7 @@ public sealed class BatteryCollector : ICollector
 
             if (!long.TryParse(V("DesignCapacity"), out var design) || design <= 0) continue;
 
-            long.TryParse(V("FullChargeCapacity"), out var actual);
+            if (!long.TryParse(V("FullChargeCapacity"), out var actual) || actual <= 0) continue;
             int? cycles = int.TryParse(V("CycleCount"), out var c) && c > 0 ? c : null;
             return new BatteryData(
                 string.IsNullOrWhiteSpace(V("Id")) ? "Battery" : V("Id"),
