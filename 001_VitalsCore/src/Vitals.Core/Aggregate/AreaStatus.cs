@@ -1,6 +1,3 @@
-using System.Collections.Concurrent;
-using Vitals.Core.Rules;
-
 namespace Vitals.Core
 {
     /// <summary>Overall state of one area.</summary>

@@ -1,7 +1,3 @@
-using System;
-using System.Security.Cryptography;
-using Microsoft.Win32.SafeHandles;
-
 namespace Vitals.Core.Bench
 {
     /// <summary>What the test measured.</summary>
