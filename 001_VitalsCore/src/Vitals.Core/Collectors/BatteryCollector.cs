@@ -1,8 +1,6 @@
-using System.Runtime.CompilerServices;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
-using System.Management;
 using System.Xml;
 using System.Xml.Linq;
 using Vitals.Core.Model;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Management;
-using Microsoft.Win32;
 using Vitals.Core.Model;
 using Vitals.Core.Rules;
 

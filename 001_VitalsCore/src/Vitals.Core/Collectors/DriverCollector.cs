@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Management;
 using Microsoft.Win32;
 using Vitals.Core.Model;
 using Vitals.Core.Rules;

@@ -3,7 +3,6 @@ using System.Management;
 using System.Text.RegularExpressions;
 using Vitals.Core.Model;
 using Vitals.Core.Rules;
-using Vitals.Core;
 
 namespace Vitals.Core.Collectors;
 

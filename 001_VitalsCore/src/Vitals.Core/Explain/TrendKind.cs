@@ -1,5 +1,3 @@
-using Vitals.Core.Model;
-
 namespace Vitals.Core.Explain
 {
     /// <summary>How this finding compares to the previous run on the same machine.</summary>

@@ -1,5 +1,3 @@
-using System.Text.Json.Serialization;
-
 namespace Vitals.Core.Model;
 
 public sealed record DiskData

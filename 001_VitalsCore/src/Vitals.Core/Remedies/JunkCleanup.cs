@@ -1,6 +1,3 @@
-using System.Security.Principal;
-using Vitals.Core.Space;
-
 namespace Vitals.Core.Remedies;
 
 /// <summary>

@@ -1,10 +1,3 @@
-using Microsoft.Win32;
-using Microsoft.Win32.SafeHandles;
-using System.Security.AccessControl;
-using System.Security.Principal;
-using System.Text.Json;
-using Vitals.Core.Model;
-
 namespace Vitals.Core.Remedies
 {
     /// <summary>What the helper is asked to do.</summary>

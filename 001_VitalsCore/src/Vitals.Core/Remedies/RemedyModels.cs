@@ -1,5 +1,3 @@
-using System.Text.Json.Serialization;
-
 namespace Vitals.Core.Remedies;
 
 /// <summary>Один пункт приборки, который пользователь видит в списке.</summary>

@@ -1,5 +1,4 @@
 using System.Globalization;
-using System.Text.Json.Serialization;
 using Vitals.Core.Text;
 
 namespace Vitals.Core.Remedies;

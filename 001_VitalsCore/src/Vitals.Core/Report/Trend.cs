@@ -1,6 +1,3 @@
-using System.Text.Json;
-using Vitals.Core.Remedies;
-
 namespace Vitals.Core.Report
 {
     /// <summary>How a finding compares to the previous run.</summary>

@@ -1,4 +1,3 @@
-using Vitals.Core.Space;
 using Vitals.Core.Text;
 
 namespace Vitals.Core.Space;

@@ -1,5 +1,4 @@
 using Vitals.Core.Collectors;
-using Vitals.Core.Text;
 
 namespace Vitals.Core.Space;
 

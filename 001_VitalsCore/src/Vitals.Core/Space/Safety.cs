@@ -1,6 +1,3 @@
-using System.Collections.Concurrent;
-using System.Text.Json;
-
 namespace Vitals.Core.Space
 {
     /// <summary>How safe deleting the item is; not a measure of usefulness.</summary>
