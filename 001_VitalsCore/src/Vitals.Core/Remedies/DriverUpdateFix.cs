@@ -85,7 +85,7 @@ public sealed class DriverUpdateFix : IRemedy
             ?? throw new InvalidOperationException(Texts.L("Windows Update is not available.")))!;
         // Identifies this app to Windows Update.
         session.ClientApplicationID = "PC Vitals";
-        dynamic searcher = ((dynamic)session).CreateUpdateSearcher();
+        dynamic searcher = session.CreateUpdateSearcher();
         dynamic result = searcher.Search("IsInstalled=0 and Type='Driver' and IsHidden=0");
 
         dynamic coll = Activator.CreateInstance(Type.GetTypeFromProgID("Microsoft.Update.UpdateColl")!)!;

@@ -96,10 +96,9 @@ public static class Duplicates
         }
 
         var groups = new List<DuplicateGroup>();
-        foreach (var (size, pathList) in bySize.Where(kv => kv.Value.Count > 1))
+        foreach (var (size, paths) in bySize.Where(kv => kv.Value.Count > 1))
         {
             cancel.ThrowIfCancellationRequested();
-            List<string> paths = pathList;
             progress?.Report(Texts.L("Comparing " + Path.GetFileName(paths[0])));
             // First the head, then the whole file only among the survivors: a large file
             // that differs early is never read in full.
