@@ -76,11 +76,11 @@ public static class TextReport
         StabilityData s = d.Stability;
         sb.AppendLine($"  Last {s.Days} days: {s.BlueScreens.Count} blue screens, {s.UnexpectedShutdowns.Count} unexpected shutdowns, {s.AppCrashes.Count} app crashes/hangs, {LiveKernelEventRule.Incidents(s.LiveKernelEvents).Count} driver recoveries"
             + (s.StabilityIndex is { } idx ? $", stability index {idx:0.0}/10" : ""));
-        PerformanceData p2 = d.Performance;
-        sb.AppendLine($"  Memory {p2.TotalRamBytes / 1.073741824e9:0.0} GB, {p2.MemoryLoadPercent}% in use, commit {p2.CommitPercent:0}%");
-        if (p2.CpuPerfUnderLoadPercent is { } perf)
-            sb.AppendLine($"  CPU under load: {perf:0}% of rated speed ({(p2.OnBattery ? "on battery" : "plugged in")}"
-                + (p2.PowerPlan.Length > 0 ? $", plan \"{p2.PowerPlan}\"" : "") + ")");
+        PerformanceData performance = d.Performance;
+        sb.AppendLine($"  Memory {performance.TotalRamBytes / 1.073741824e9:0.0} GB, {performance.MemoryLoadPercent}% in use, commit {performance.CommitPercent:0}%");
+        if (performance.CpuPerfUnderLoadPercent is { } perf)
+            sb.AppendLine($"  CPU under load: {perf:0}% of rated speed ({(performance.OnBattery ? "on battery" : "plugged in")}"
+                + (performance.PowerPlan.Length > 0 ? $", plan \"{performance.PowerPlan}\"" : "") + ")");
         foreach (AntivirusProduct av in d.Security.Antivirus)
             sb.AppendLine($"  Antivirus {av.Name}: {(av.Enabled ? "on" : "off")}, {(av.UpToDate ? "up to date" : "out of date")}");
         if (d.Updates.Available)

@@ -93,10 +93,10 @@ public sealed class StabilityCollector : ICollector
         // Latest reliability index from the last three days.
         try
         {
-            string since2Dmtf = ManagementDateTimeConverter.ToDmtfDateTime(DateTime.Now.AddDays(-3));
+            string sinceDmtf = ManagementDateTimeConverter.ToDmtfDateTime(DateTime.Now.AddDays(-3));
             s.StabilityIndex = Wmi.Query(@"root\cimv2",
                     "SELECT SystemStabilityIndex, TimeGenerated FROM Win32_ReliabilityStabilityMetrics " +
-                    $"WHERE TimeGenerated > '{since2Dmtf}'")
+                    $"WHERE TimeGenerated > '{sinceDmtf}'")
                 .OrderByDescending(m => m.Get<string>("TimeGenerated"))
                 .Select(m => (double?)m.Get<double>("SystemStabilityIndex"))
                 .FirstOrDefault();
@@ -139,23 +139,23 @@ public sealed class StabilityCollector : ICollector
         lock (ProductNames)
         {
             if (ProductNames.TryGetValue(exePath, out string? cached)) return cached;
-            string? short0 = null;
+            string? name = null;
             try
             {
                 // FileVersionInfo returns the on-disk string table. A missing/absent exe leaves this null.
                 if (File.Exists(exePath))
                 {
                     var fvi = System.Diagnostics.FileVersionInfo.GetVersionInfo(exePath);
-                    short0 = (string.IsNullOrEmpty(fvi.FileDescription) ? fvi.ProductName : fvi.FileDescription)?.Trim();
+                    name = (string.IsNullOrEmpty(fvi.FileDescription) ? fvi.ProductName : fvi.FileDescription)?.Trim();
                 }
             }
             catch (System.Exception) { }
 
             // MSIX package runtime names: raw internal name (e.g. "MicrosoftCorporationII.QuickAssist.exe"); its folder carries a real DisplayName.
-            if (short0 is null || short0.Equals(Path.GetFileName(exePath), StringComparison.OrdinalIgnoreCase))
-                short0 = PackageDisplayName(exePath) ?? short0;
+            if (name is null || name.Equals(Path.GetFileName(exePath), StringComparison.OrdinalIgnoreCase))
+                name = PackageDisplayName(exePath) ?? name;
 
-            return ProductNames[exePath] = string.IsNullOrWhiteSpace(short0) ? null : short0;
+            return ProductNames[exePath] = string.IsNullOrWhiteSpace(name) ? null : name;
         }
     }
 

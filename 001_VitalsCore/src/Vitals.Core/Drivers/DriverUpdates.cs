@@ -64,12 +64,12 @@ public static class DriverUpdates
 
         if (u.Class.Equals("Display", StringComparison.OrdinalIgnoreCase))
         {
-            var stop = LiveKernelEventRule.Incidents(d.Stability.LiveKernelEvents).Count;
-            if (stop >= 3)
+            var resets = LiveKernelEventRule.Incidents(d.Stability.LiveKernelEvents).Count;
+            if (resets >= 3)
                 return u with
                 {
                     Advice = DriverAdvice.Recommended,
-                    Reason = Texts.L($"Your graphics driver reset itself {stop} times recently"),
+                    Reason = Texts.L($"Your graphics driver reset itself {resets} times recently"),
                 };
         }
         return u with

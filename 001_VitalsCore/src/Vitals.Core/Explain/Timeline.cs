@@ -122,11 +122,11 @@ public static class Timeline
         {
             bool laterSucceeded = d.Updates.Installed.Any(i =>
                 i.Title == g.Key.Title && i.Time > g.Max(f => f.Time));
-            var add = FromCode(ErrorKind.Update, g.Key.ErrorCode,
+            var incident = FromCode(ErrorKind.Update, g.Key.ErrorCode,
                 T("x.head.update", ShortUpdateTitle(g.Key.Title)),
                 subject: g.Key.Title, times: g.Select(f => f.Time).ToList());
             // An update that failed and then installed successfully is healthy now.
-            incidents.Add(laterSucceeded ? add with { Harmless = true, Severity = Severity.Info } : add);
+            incidents.Add(laterSucceeded ? incident with { Harmless = true, Severity = Severity.Info } : incident);
         }
 
         return incidents.OrderByDescending(i => i.Last).ToList();

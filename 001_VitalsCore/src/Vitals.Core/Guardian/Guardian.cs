@@ -64,11 +64,11 @@ public static class Guardian
                 alerts.Add(new GuardianAlert($"disk-health:{disk.FriendlyName}", Severity.Critical,
                     S("g.disk_health.title", disk.FriendlyName), S("g.disk_health.body", disk.FriendlyName), "details"));
 
-            var errs = (long)(before.Reliability?.ReadErrorsUncorrected ?? 0) + (before.Reliability?.WriteErrorsUncorrected ?? 0);
-            var now2 = (long)(disk.Reliability?.ReadErrorsUncorrected ?? 0) + (disk.Reliability?.WriteErrorsUncorrected ?? 0);
-            if (disk.Reliability is not null && before.Reliability is not null && now2 > errs)
+            var errorsBefore = (before.Reliability?.ReadErrorsUncorrected ?? 0) + (before.Reliability?.WriteErrorsUncorrected ?? 0);
+            var errorsNow = (disk.Reliability?.ReadErrorsUncorrected ?? 0) + (disk.Reliability?.WriteErrorsUncorrected ?? 0);
+            if (disk.Reliability is not null && before.Reliability is not null && errorsNow > errorsBefore)
                 alerts.Add(new GuardianAlert($"disk-errors:{disk.FriendlyName}", Severity.Critical,
-                    S("g.disk_health.title", disk.FriendlyName), S("g.disk_errors.body", disk.FriendlyName, now2 - errs),
+                    S("g.disk_health.title", disk.FriendlyName), S("g.disk_errors.body", disk.FriendlyName, errorsNow - errorsBefore),
                     "details"));
 
             // An SSD wearing out or running hot.

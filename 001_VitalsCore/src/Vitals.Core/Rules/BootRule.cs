@@ -18,12 +18,12 @@ public sealed class BootRule : IRule
         var mains = boot.Boots.OrderByDescending(b => b.Time).Take(5).Select(b => b.MainPathMs).Where(ms => ms > 0).OrderBy(ms => ms).ToList();
         if (mains.Count >= 2)
         {
-            var latest = mains[mains.Count / 2]; // median value
-            if (latest >= 60_000)
+            var median = mains[mains.Count / 2];
+            if (median >= 60_000)
             {
-                yield return ctx.Make("boot.slow", Area.Boot, latest >= 120_000 ? Severity.Critical : Severity.Medium,
+                yield return ctx.Make("boot.slow", Area.Boot, median >= 120_000 ? Severity.Critical : Severity.Medium,
                     Confidence.High, Impact.Large,
-                    new object[] { ctx.Seconds(latest), mains.Count }, "startup-cleanup",
+                    new object[] { ctx.Seconds(median), mains.Count }, "startup-cleanup",
                     evidence: mains.Select(ms => $"Boot to desktop: {ms} ms"));
             }
         }

@@ -9,7 +9,7 @@ public sealed record InstalledApp(string Name, string Publisher, long SizeBytes,
 
 /// <summary>
 /// The Windows inventory of installed programs: three registry views plus the
-/// filters in <see cref="Keep"/>. Registry access only:
+/// filters in <see cref="NeverListed"/>. Registry access only:
 /// no process, no admin rights needed to read, and one unreadable key doesn't spoil the rest.
 /// </summary>
 public static class InstalledApps
@@ -67,7 +67,7 @@ public static class InstalledApps
         }
         // Windows' own components and the entries that hang under a parent are not apps.
         if (k.GetValue("SystemComponent") is int sys && sys == 1
-            || k.GetValue("ParentKeyName") != null || Keep(name))
+            || k.GetValue("ParentKeyName") != null || NeverListed(name))
         {
             return null;
         }
@@ -88,7 +88,7 @@ public static class InstalledApps
     }
 
     /// <summary>Runtimes, redistributables and other shared parts that are never listed.</summary>
-    internal static bool Keep(string name)
+    internal static bool NeverListed(string name)
         => new[] { "Microsoft Edge", "WebView2", "Redistributable", "Runtime",
             "Update Health", "Driver", "Windows App SDK", "Microsoft .NET Host" }
            .Any(w => name.Contains(w, StringComparison.OrdinalIgnoreCase));
